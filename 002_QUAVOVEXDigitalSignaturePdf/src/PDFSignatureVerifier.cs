@@ -1,4 +1,5 @@
 using iTextSharp.text.pdf;
+using PdfPKCS7 = iTextSharp.text.pdf.PdfPkcs7;
 using QUAVOVEX.DigitalSignature;
 using System;
 using System.Collections.Generic;
@@ -32,7 +33,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
         /// <summary>
         /// Gets a value that defines if X509 certificate is qualified for signing or not.
         /// </summary>
-        public CertificateQualification CertificateQualification { get; private set; } = CertificateQualification.Unknown;
+        public CertificateQualification CertificateQualification { get; private set; } = CertificateQualification.NotChecked;
 
         /// <summary>
         /// Gets the number of digital signatures contained within PDF document.
@@ -152,7 +153,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
 
         /// <summary>
         /// Runs the whole verification and leaves its outcome in the public properties. Exceptions
-        /// are caught and recorded as a GeneralError instead of being thrown, and the reader is
+        /// are caught and recorded as a ExceptionError instead of being thrown, and the reader is
         /// closed in every case.
         /// </summary>
         private void VerifySignature(PdfReader pdfReader)
@@ -186,7 +187,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
 
                 OnEventNotify(new NotifyObject("Getting signauture names..."));
                 AcroFields acroFields = pdfReader.AcroFields;
-                List<string> signatureNames = acroFields.GetSignatureNames();
+                IList<string> signatureNames = acroFields.GetSignatureNames();
                 // The count is recorded before the checks below, so callers can see how many
                 // signatures were found even when verification is rejected.
                 DigitalSignaturesCount = signatureNames.Count;
@@ -251,7 +252,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                         OnEventNotify(new NotifyObject("Checking for qualified certificate..."));
                         if (!new QualifiedChecker().IsQualified(certificate))
                         {
-                            CertificateQualification = CertificateQualification.NotQualified;
+                            CertificateQualification = CertificateQualification.CertificateNotQualified;
                             OnEventNotify(new NotifyObject("X.509 certificate is not qualified."));
                             Verified = false;
                             VerifyError error = new VerifyError("X.509 certificate is not qualified.", VerifyErrorCode.CertificateNotQualified);
@@ -259,7 +260,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                             DefaultError = error;
                             return;
                         }
-                        CertificateQualification = CertificateQualification.Qualified;
+                        CertificateQualification = CertificateQualification.CertificateQualified;
                         OnEventNotify(new NotifyObject("X.509 certificate is qualified."));
                     }
 
@@ -361,9 +362,9 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                         OnEventNotify(new NotifyObject("Signature is valid."));
                         Verified = false;
                         // With revocation mode NoCheck the result is always unverified. It is
-                        // reported with its own RevocationNotChecked code rather than as a
+                        // reported with its own CertificateStatusNotChecked code rather than as a
                         // signature failure.
-                        VerifyError error = new VerifyError("Signature is valid. -> RevocationMode: " + X509RevocationMode.NoCheck.ToString(), VerifyErrorCode.RevocationNotChecked);
+                        VerifyError error = new VerifyError("Signature is valid. -> RevocationMode: " + X509RevocationMode.NoCheck.ToString(), VerifyErrorCode.CertificateStatusNotChecked);
                         ErrorList.Add(error);
                         DefaultError = error;
                     }
@@ -372,11 +373,11 @@ namespace QUAVOVEX.DigitalSignature.Pdf
             catch (Exception ex)
             {
                 // Any exception, including one from opening the store or parsing the PDF, is
-                // turned into a GeneralError and appended to the errors already collected.
-                string message = VerifyErrorCode.GeneralError.ToString() + " " + ex.Message;
+                // turned into a ExceptionError and appended to the errors already collected.
+                string message = VerifyErrorCode.ExceptionError.ToString() + " " + ex.Message;
                 OnEventNotify(new NotifyObject(message));
                 Verified = false;
-                VerifyError error = new VerifyError(ex.Message, VerifyErrorCode.GeneralError);
+                VerifyError error = new VerifyError(ex.Message, VerifyErrorCode.ExceptionError);
                 DefaultError = error;
                 ErrorList.Add(error);
             }

@@ -132,9 +132,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
                 if (!CertificatesManager.GetCertificate())
                 {
                     OnEventNotify(new NotifyObject($"{CertificatesManager.ErrorDescription},  X.509 certificate not loaded."));
-                    // On this path Error is replaced with CertificatesManagerFailed and the method
+                    // On this path Error is replaced with SigningCertificateNotFound and the method
                     // returns without throwing; callers must check Signed or Error.
-                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.CertificatesManagerFailed);
+                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.SigningCertificateNotFound);
                     return;
                 }
                 OnEventNotify(new NotifyObject($"X.509 certificate loaded."));
@@ -158,10 +158,10 @@ namespace QUAVOVEX.DigitalSignature.Xml
             catch (Exception ex)
             {
                 // Every exception, whether from signing, key access or saving, is reported as
-                // SigningFailed with the exception's message.
-                string errorMessage = (SignErrorCode.SigningFailed).ToString() + " -> " + ex.Message;
+                // ExceptionError with the exception's message.
+                string errorMessage = (SignErrorCode.ExceptionError).ToString() + " -> " + ex.Message;
                 OnEventNotify(new NotifyObject(errorMessage));
-                Error = new SignError(ex.Message, SignErrorCode.SigningFailed);
+                Error = new SignError(ex.Message, SignErrorCode.ExceptionError);
             }
         }
 
@@ -182,7 +182,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
                 if (!CertificatesManager.GetCertificate())
                 {
                     OnEventNotify(new NotifyObject($"X.509 certificate not loaded."));
-                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.CertificatesManagerFailed);
+                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.SigningCertificateNotFound);
                     return;
                 }
                 OnEventNotify(new NotifyObject($"X.509 certificate loaded."));
@@ -200,9 +200,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
             }
             catch (Exception ex)
             {
-                string errorMessage = (SignErrorCode.SigningFailed).ToString() + " -> " + ex.Message;
+                string errorMessage = (SignErrorCode.ExceptionError).ToString() + " -> " + ex.Message;
                 OnEventNotify(new NotifyObject(errorMessage));
-                Error = new SignError(ex.Message, SignErrorCode.SigningFailed);
+                Error = new SignError(ex.Message, SignErrorCode.ExceptionError);
             }
         }
 
@@ -222,7 +222,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
                 if (!CertificatesManager.GetCertificate())
                 {
                     OnEventNotify(new NotifyObject($"X.509 certificate not loaded."));
-                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.CertificatesManagerFailed);
+                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.SigningCertificateNotFound);
                     return;
                 }
                 OnEventNotify(new NotifyObject($"X.509 certificate loaded."));
@@ -239,9 +239,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
             }
             catch (Exception ex)
             {
-                string errorMessage = (SignErrorCode.SigningFailed).ToString() + " -> " + ex.Message;
+                string errorMessage = (SignErrorCode.ExceptionError).ToString() + " -> " + ex.Message;
                 OnEventNotify(new NotifyObject(errorMessage));
-                Error = new SignError(ex.Message, SignErrorCode.SigningFailed);
+                Error = new SignError(ex.Message, SignErrorCode.ExceptionError);
             }
         }
 
@@ -252,7 +252,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
         public void SignXml(out XmlWriter outXmlWriter)
         {
             // outXmlWriter is still null when Document.Save(outXmlWriter) runs, so that save goes
-            // to the catch block and reports SigningFailed.
+            // to the catch block and reports ExceptionError.
             outXmlWriter = null;
             try
             {
@@ -261,7 +261,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
                 if (!CertificatesManager.GetCertificate())
                 {
                     OnEventNotify(new NotifyObject($"X.509 certificate not loaded."));
-                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.CertificatesManagerFailed);
+                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.SigningCertificateNotFound);
                     return;
                 }
                 OnEventNotify(new NotifyObject($"X.509 certificate loaded."));
@@ -279,9 +279,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
             }
             catch (Exception ex)
             {
-                string errorMessage = (SignErrorCode.SigningFailed).ToString() + " -> " + ex.Message;
+                string errorMessage = (SignErrorCode.ExceptionError).ToString() + " -> " + ex.Message;
                 OnEventNotify(new NotifyObject(errorMessage));
-                Error = new SignError(ex.Message, SignErrorCode.SigningFailed);
+                Error = new SignError(ex.Message, SignErrorCode.ExceptionError);
             }
         }
 

@@ -116,7 +116,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
             catch (Exception ex)
             {
                 // Load failures skip VerifySignature(XmlDocument), so ErrorList is not cleared:
-                // the UnknownError is added to entries left from an earlier run.
+                // the DocumentNotValid is added to entries left from an earlier run.
                 HandleVirefySignatureException(ex);
             }
         }
@@ -148,7 +148,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
             Verified = false;
             OnEventNotify(new NotifyObject(ex.Message));
 
-            VerifyError error = new VerifyError(ex.Message, VerifyErrorCode.UnknownError);
+            VerifyError error = new VerifyError(ex.Message, VerifyErrorCode.DocumentNotValid);
             ErrorList.Add(error);
             DefaultError = error;
         }
@@ -179,9 +179,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
                 if (nodeList.Count <= 0)
                 {
                     DigitalSignaturesCount = 0;
-                    OnEventNotify(new NotifyObject($"{VerifyErrorCode.Nosignature}"));
+                    OnEventNotify(new NotifyObject($"{VerifyErrorCode.NoSignature}"));
                     Verified = false;
-                    VerifyError error = new VerifyError("Document doesn't contain digital signature.", VerifyErrorCode.Nosignature);
+                    VerifyError error = new VerifyError("Document doesn't contain digital signature.", VerifyErrorCode.NoSignature);
                     ErrorList.Add(error);
                     DefaultError = error;
                     return;
@@ -193,9 +193,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
                     // cryptographic check.
                     if (nodeList.Count >= 2)
                     {
-                        OnEventNotify(new NotifyObject($"{VerifyErrorCode.MoreThanOneSignature}"));
+                        OnEventNotify(new NotifyObject($"{VerifyErrorCode.MultipleSignatures}"));
                         Verified = false;
-                        VerifyError error = new VerifyError("Docimant contains more than one signature.", VerifyErrorCode.MoreThanOneSignature);
+                        VerifyError error = new VerifyError("Docimant contains more than one signature.", VerifyErrorCode.MultipleSignatures);
                         ErrorList.Add(error);
                         DefaultError = error;
                         return;
@@ -211,9 +211,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
                     // X.509 clause there is nothing to validate against.
                     if (certificate == null)
                     {
-                        OnEventNotify(new NotifyObject($"{VerifyErrorCode.Invalidx509certificate}"));
+                        OnEventNotify(new NotifyObject($"{VerifyErrorCode.CertificateNotIncludedInSignature}"));
                         Verified = false;
-                        VerifyError error = new VerifyError("No X509 KeyInfo element, could not load X509 certificate.", VerifyErrorCode.Invalidx509certificate);
+                        VerifyError error = new VerifyError("No X509 KeyInfo element, could not load X509 certificate.", VerifyErrorCode.CertificateNotIncludedInSignature);
                         ErrorList.Add(error);
                         DefaultError = error;
                         return;
@@ -232,21 +232,21 @@ namespace QUAVOVEX.DigitalSignature.Xml
                         QualifiedChecker qualifiedChecker = new QualifiedChecker();
                         if (!qualifiedChecker.IsQualified(certificate))
                         {
-                            this.CertificateQualification = CertificateQualification.NotQualified;
+                            this.CertificateQualification = CertificateQualification.CertificateNotQualified;
                             // With suppression on, a non-qualified certificate is recorded in
                             // CertificateQualification but does not affect Verified or ErrorList.
                             if (!SupressErrorOnNotQualifiedCertificate)
                             {
                                 OnEventNotify(new NotifyObject($"X.509 certificate is not qualified."));
                                 Verified = false;
-                                VerifyError error = new VerifyError("X.509 certificate is not qualified.", VerifyErrorCode.CertificateIsNotQualified);
+                                VerifyError error = new VerifyError("X.509 certificate is not qualified.", VerifyErrorCode.CertificateNotQualified);
                                 ErrorList.Add(error);
                                 DefaultError = error;
                             }
                         }
                         else
                         {
-                            this.CertificateQualification = CertificateQualification.Qualified;
+                            this.CertificateQualification = CertificateQualification.CertificateQualified;
                             if (!SupressErrorOnNotQualifiedCertificate)
                             {
                                 OnEventNotify(new NotifyObject($"X.509 certificate is qualified."));
@@ -299,7 +299,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
                     {
                         OnEventNotify(new NotifyObject($"Signature is not valid."));
                         Verified = false;
-                        VerifyError error = new VerifyError("Signature is not valid.", VerifyErrorCode.IncorrectSignature);
+                        VerifyError error = new VerifyError("Signature is not valid.", VerifyErrorCode.SignatureNotValid);
                         ErrorList.Add(error);
                         DefaultError = error;
                     }
@@ -307,12 +307,12 @@ namespace QUAVOVEX.DigitalSignature.Xml
             }
             catch (Exception ex)
             {
-                // Exceptions here use VerifyErrorCode.Error. Load failures in the path and stream
-                // overloads use UnknownError instead.
-                string errorMessage = (VerifyErrorCode.Error).ToString() + " " + ex.Message;
+                // Exceptions here use VerifyErrorCode.ExceptionError. Load failures in the path and stream
+                // overloads use DocumentNotValid instead.
+                string errorMessage = (VerifyErrorCode.ExceptionError).ToString() + " " + ex.Message;
                 OnEventNotify(new NotifyObject(errorMessage));
                 Verified = false;
-                VerifyError error = new VerifyError(ex.Message, VerifyErrorCode.Error);
+                VerifyError error = new VerifyError(ex.Message, VerifyErrorCode.ExceptionError);
                 ErrorList.Add(error);
                 DefaultError = error;
             }
