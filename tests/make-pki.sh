@@ -6,6 +6,14 @@ set -euo pipefail
 dir=${TEST_PKI_DIR:-$HOME/.cache/signature-test-pki}
 pass=test
 mkdir -p "$dir"
+
+# Mono's store loads no private key whose exponent or CRT values are shorter than their full size.
+full_key() {
+  openssl rsa -in "$1" -noout -text | awk '/^[a-zA-Z]/ {n = $1} /^ / {gsub(/[ :]/, ""); h[n] = h[n] $0}
+    END {for (k in h) {sub(/^00/, "", h[k]); l[k] = length(h[k]) / 2}
+      exit !(l["privateExponent:"] == 256 && l["prime1:"] == 128 && l["prime2:"] == 128 &&
+        l["exponent1:"] == 128 && l["exponent2:"] == 128 && l["coefficient:"] == 128)}'
+}
 cd "$dir"
 
 if [ ! -f ca.crl ]; then
@@ -55,7 +63,8 @@ CNF
   openssl req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 3650 -config ca.cnf -extensions ca_ext
   # name, extension section, digest, common name
   while read -r name ext md cn; do
-    openssl req -newkey rsa:2048 -nodes -keyout "$name.key" -out "$name.csr" -subj "/CN=$cn"
+    until openssl genrsa -out "$name.key" 2048 2>/dev/null && full_key "$name.key"; do :; done
+    openssl req -new -key "$name.key" -out "$name.csr" -subj "/CN=$cn"
     openssl ca -batch -config ca.cnf -extensions "$ext" -md "$md" -in "$name.csr" -out "$name.pem" -notext
     openssl pkcs12 -export -inkey "$name.key" -in "$name.pem" -passout pass:$pass \
       -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -out "$name.pfx"
@@ -69,7 +78,7 @@ LIST
   openssl crl -in ca.crl.pem -outform DER -out ca.crl
   openssl x509 -in ca.pem -outform DER -out ca.cer
   # A self-signed certificate that no store trusts.
-  openssl req -x509 -newkey rsa:2048 -nodes -keyout selfsigned.key -days 3650 -subj "/CN=Test Self Signed" -outform DER -out selfsigned.cer
+  openssl req -x509 -newkey rsa:2048 -nodes -keyout selfsigned.key -days 3650 -sha384 -subj "/CN=Test Self Signed" -outform DER -out selfsigned.cer
 fi
 
 for name in qualified unqualified revoked; do certmgr -add -c -p $pass My "$name.pfx" >/dev/null; done

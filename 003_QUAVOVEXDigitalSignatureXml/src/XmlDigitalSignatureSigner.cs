@@ -251,9 +251,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
         /// <param name="outXmlWriter">Destination Xml.</param>
         public void SignXml(out XmlWriter outXmlWriter)
         {
-            // outXmlWriter is still null when Document.Save(outXmlWriter) runs, so that save goes
-            // to the catch block and reports ExceptionError.
-            outXmlWriter = null;
+            // The XmlTextWriter over a MemoryStream is created before the try, so outXmlWriter is
+            // never null. After a successful save, flush it and read its BaseStream from the start.
+            outXmlWriter = new XmlTextWriter(new MemoryStream(), System.Text.Encoding.UTF8);
             try
             {
                 Signed = false;
