@@ -169,7 +169,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                 OnEventNotify(new NotifyObject("Opening " + VerifierSettings.CertificateStoreName.ToString() + " store on " + VerifierSettings.CertificateStoreLocation.ToString() + "..."));
                 X509Store store = new X509Store(VerifierSettings.CertificateStoreName, VerifierSettings.CertificateStoreLocation);
                 store.Open(OpenFlags.ReadOnly);
-                X509Certificate2Collection storeCertificates = store.Certificates;
+                X509Certificate2Collection storeCertificates = new X509Certificate2Collection(store.Certificates);
                 // The certificate collection stays usable after the store is closed, so the store
                 // can be released before the keystore is built.
                 store.Close();
@@ -234,14 +234,14 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     // The BouncyCastle certificate is re-imported as an X509Certificate2 from its
                     // DER encoding, because the qualified check and the chain builder work on the
                     // .NET type.
-                    X509Certificate2 certificate = new X509Certificate2();
-                    certificate.Import(pkcs7.SigningCertificate.GetEncoded());
+                    X509Certificate2 certificate = new X509Certificate2(pkcs7.SigningCertificate.GetEncoded());
                     OnEventNotify(new NotifyObject("X.509 certificate imported."));
 
                     SigningCertificate = certificate;
                     CertificateSerialNumber = certificate.SerialNumber;
                     SignatureReason = pkcs7.Reason;
                     SignatureLocation = pkcs7.Location;
+                    SignatureContact = acroFields.GetSignatureDictionary(name).GetAsString(PdfName.Contactinfo)?.ToUnicodeString();
                     SignatureDate = pkcs7.SignDate;
                     Issuer = certificate.Issuer;
 
