@@ -11,8 +11,8 @@ namespace QUAVOVEX.DigitalSignature.Tests
         private static StringWriter UseConsole(string input)
         {
             var output = new StringWriter();
-            System.Console.SetIn(new StringReader(input));
-            System.Console.SetOut(output);
+            Console.SetIn(new StringReader(input));
+            Console.SetOut(output);
             return output;
         }
 

@@ -32,7 +32,7 @@ namespace QUAVOVEX.DigitalSignature.Tests
         public void SignedPdfVerifiesThroughEveryOverload()
         {
             byte[] pdf = PdfTestFile.Signed("qualified.pfx");
-            string path = Path.GetTempFileName();
+            string path = TestPki.File("signed.pdf");
             File.WriteAllBytes(path, pdf);
 
             var overloads = new Action<PDFSignatureVerifier>[]
