@@ -153,7 +153,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
 
         /// <summary>
         /// Runs the whole verification and leaves its outcome in the public properties. Exceptions
-        /// are caught and recorded as a ExceptionError instead of being thrown, and the reader is
+        /// are caught and recorded as an ExceptionError instead of being thrown, and the reader is
         /// closed in every case.
         /// </summary>
         private void VerifySignature(PdfReader pdfReader)
@@ -373,7 +373,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
             catch (Exception ex)
             {
                 // Any exception, including one from opening the store or parsing the PDF, is
-                // turned into a ExceptionError and appended to the errors already collected.
+                // turned into an ExceptionError and appended to the errors already collected.
                 string message = VerifyErrorCode.ExceptionError.ToString() + " " + ex.Message;
                 OnEventNotify(new NotifyObject(message));
                 Verified = false;
