@@ -23,9 +23,7 @@ namespace QUAVOVEX.DigitalSignature.Tests
         {
             var verifier = Verifier(revocationMode);
             verifier.VerifySignature(pdf);
-            Assert.False(verifier.Verified);
-            Assert.Contains(verifier.DefaultError, verifier.ErrorList);
-            return verifier.DefaultError.ErrorCode;
+            return XmlVerifierCaseTests.FailureOf(verifier);
         }
 
         [Fact]

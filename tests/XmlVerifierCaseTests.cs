@@ -11,7 +11,7 @@ namespace QUAVOVEX.DigitalSignature.Tests
 {
     public class XmlVerifierCaseTests
     {
-        private static VerifyErrorCode FailureOf(XmlDigitalSignatureVerifier verifier)
+        internal static VerifyErrorCode FailureOf(ISignatureVerifier verifier)
         {
             Assert.False(verifier.Verified);
             Assert.Contains(verifier.DefaultError, verifier.ErrorList);
