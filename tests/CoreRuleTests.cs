@@ -16,8 +16,8 @@ namespace QUAVOVEX.DigitalSignature.Tests
             Assert.Equal(DigestMethods.SHA256, sha256.GetDigestMethodNameSpace());
 
             var sha384 = new SignatureMethodNamespace(TestPki.Certificate("selfsigned.cer"));
-            Assert.Equal(SignatureMethods.SHA1, sha384.GetSignatureNameSpace());
-            Assert.Equal(DigestMethods.SHA1, sha384.GetDigestMethodNameSpace());
+            Assert.Equal(SignatureMethods.SHA256, sha384.GetSignatureNameSpace());
+            Assert.Equal(DigestMethods.SHA256, sha384.GetDigestMethodNameSpace());
             Assert.Equal("1.2.840.113549.1.1.12", sha384.GetOidValue());
 
             var signed = new XmlDocument();
@@ -57,6 +57,11 @@ namespace QUAVOVEX.DigitalSignature.Tests
 
             var untrusted = ChainErrors("selfsigned.cer").Single(e => e.ErrorCode == VerifyErrorCode.CertificateRootUntrusted);
             Assert.StartsWith(Messages.UntrustedRoot + " ", untrusted.Description);
+
+            var withRoot = new XmlDigitalSignatureVerifierSettings().ChainPolicy;
+            withRoot.RevocationMode = X509RevocationMode.NoCheck;
+            withRoot.ExtraStore.Add(TestPki.Certificate("selfsigned.cer"));
+            Assert.Contains(ChainErrors("untrusted.pem", withRoot), e => e.ErrorCode == VerifyErrorCode.CertificateRootUntrusted);
         }
     }
 }

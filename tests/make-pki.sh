@@ -81,8 +81,27 @@ LIST
   openssl req -x509 -newkey rsa:2048 -nodes -keyout selfsigned.key -days 3650 -sha384 -subj "/CN=Test Self Signed" -outform DER -out selfsigned.cer
 fi
 
+if [ ! -f intermediate.crl ]; then
+  # A signer under an intermediate CA that only the CA store holds, and one under the self-signed certificate.
+  sed -e 's/ca\.pem/intermediate.pem/' -e 's/ca\.key/intermediate.key/' -e 's/index\.txt/intermediate.txt/' ca.cnf > intermediate.cnf
+  : > intermediate.txt
+  openssl req -new -newkey rsa:2048 -nodes -keyout intermediate.key -subj "/CN=Test Intermediate CA" -out intermediate.csr
+  openssl ca -batch -config ca.cnf -extensions ca_ext -in intermediate.csr -out intermediate.pem -notext
+  until openssl genrsa -out intermediated.key 2048 2>/dev/null && full_key intermediated.key; do :; done
+  openssl req -new -key intermediated.key -out intermediated.csr -subj "/CN=Test Intermediate Signer"
+  openssl ca -batch -config intermediate.cnf -extensions qualified -in intermediated.csr -out intermediated.pem -notext
+  openssl pkcs12 -export -inkey intermediated.key -in intermediated.pem -certfile intermediate.pem -passout pass:$pass \
+    -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -out intermediated.pfx
+  openssl ca -batch -config intermediate.cnf -gencrl -out intermediate.crl.pem
+  openssl crl -in intermediate.crl.pem -outform DER -out intermediate.crl
+  openssl x509 -in intermediate.pem -outform DER -out intermediate.cer
+  openssl x509 -req -in qualified.csr -CA selfsigned.cer -CAform DER -CAkey selfsigned.key -set_serial 7 -days 3650 -out untrusted.pem
+fi
+
 for name in qualified unqualified revoked; do certmgr -add -c -p $pass My "$name.pfx" >/dev/null; done
 certmgr -add -c Trust ca.cer >/dev/null
 certmgr -add -c CA ca.cer >/dev/null
 certmgr -add -crl CA ca.crl >/dev/null
+certmgr -add -c CA intermediate.cer >/dev/null
+certmgr -add -crl CA intermediate.crl >/dev/null
 echo "test PKI in $dir added to the user's stores"

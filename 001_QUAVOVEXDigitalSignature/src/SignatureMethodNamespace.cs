@@ -71,8 +71,8 @@ namespace QUAVOVEX.DigitalSignature
 
 
         /// <summary>
-        /// Any OID other than SHA256 or SHA512 falls back to the SHA1 identifier, including non-RSA
-        /// algorithms, so this lookup never throws.
+        /// Any OID other than SHA1, SHA256 or SHA512 falls back to the SHA256 identifier, including
+        /// non-RSA algorithms, so this lookup never throws.
         /// </summary>
         public string GetSignatureNameSpace()
         {
@@ -86,9 +86,13 @@ namespace QUAVOVEX.DigitalSignature
             {
                 signatureNameSpace = this.signatureNamespaces[SignatureAlgorithm.SHA512];
             }
-            else
+            else if (certificate.SignatureAlgorithm.Value == SignatureAlgorithmOid.SHA1)
             {
                 signatureNameSpace = this.signatureNamespaces[SignatureAlgorithm.SHA1];
+            }
+            else
+            {
+                signatureNameSpace = this.signatureNamespaces[SignatureAlgorithm.SHA256];
             }
 
             return signatureNameSpace;
@@ -96,7 +100,7 @@ namespace QUAVOVEX.DigitalSignature
 
 
         /// <summary>
-        /// Returns the certificate's raw OID even when the namespace lookups fell back to SHA1, so
+        /// Returns the certificate's raw OID even when the namespace lookups fell back to SHA256, so
         /// the two results can disagree.
         /// </summary>
         public string GetOidValue()
@@ -125,9 +129,13 @@ namespace QUAVOVEX.DigitalSignature
             {
                 digestMethodNameSpace = this.digestNamespaces[SignatureAlgorithm.SHA512];
             }
-            else
+            else if (certificate.SignatureAlgorithm.Value == SignatureAlgorithmOid.SHA1)
             {
                 digestMethodNameSpace = this.digestNamespaces[SignatureAlgorithm.SHA1];
+            }
+            else
+            {
+                digestMethodNameSpace = this.digestNamespaces[SignatureAlgorithm.SHA256];
             }
 
             return digestMethodNameSpace;

@@ -46,8 +46,8 @@ namespace QUAVOVEX.DigitalSignature
 
 
         /// <summary>
-        /// Reports statuses only for element 0, the end certificate; problems in intermediate
-        /// certificates are not listed individually.
+        /// Reports the statuses of the whole chain, each flag once, so a status that sits on the root
+        /// or an intermediate certificate, such as an untrusted root, is listed too.
         /// </summary>
         public IEnumerable<VerifyError> GetErrorList()
         {
@@ -56,56 +56,55 @@ namespace QUAVOVEX.DigitalSignature
 
             if(this.certificateValidUnderPolicy == false)
             {
-                // When the build failed, this element is the certificate passed to Build.
-                X509ChainElement chainElement = this.chain.ChainElements[0];
+                X509ChainStatus[] chainStatus = this.chain.ChainStatus;
 
-                int chainElementStatusLen=chainElement.ChainElementStatus.Length;
+                int chainElementStatusLen=chainStatus.Length;
 
                 for(int i = 0; i < chainElementStatusLen; i++)
                 {
                     // Each status entry carries a single flag, so the equality tests match one
                     // entry at a time rather than a combined mask.
-                    X509ChainStatusFlags statusFlags = chainElement.ChainElementStatus[i].Status;
+                    X509ChainStatusFlags statusFlags = chainStatus[i].Status;
 
                     if(statusFlags == X509ChainStatusFlags.RevocationStatusUnknown)
                     {
-                        VerifyError verifyError = new VerifyError(chainElement.ChainElementStatus[i].StatusInformation, VerifyErrorCode.RevocationStatusUnknown);
+                        VerifyError verifyError = new VerifyError(chainStatus[i].StatusInformation, VerifyErrorCode.RevocationStatusUnknown);
 
                         list.Add(verifyError);
                     }
                     else if(statusFlags == X509ChainStatusFlags.Revoked)
                     {
-                        VerifyError verifyError = new VerifyError(chainElement.ChainElementStatus[i].StatusInformation, VerifyErrorCode.CertifivateRevoked);
+                        VerifyError verifyError = new VerifyError(chainStatus[i].StatusInformation, VerifyErrorCode.CertifivateRevoked);
                    
                         list.Add(verifyError);
                     }
                     else if(statusFlags == X509ChainStatusFlags.NotTimeValid)
                     {
-                        VerifyError verifyError = new VerifyError(chainElement.ChainElementStatus[i].StatusInformation, VerifyErrorCode.CertifivateNotTimeValid);
+                        VerifyError verifyError = new VerifyError(chainStatus[i].StatusInformation, VerifyErrorCode.CertifivateNotTimeValid);
 
                         list.Add(verifyError);
                     }
                     else if (statusFlags == X509ChainStatusFlags.OfflineRevocation)
                     {
-                        VerifyError verifyError = new VerifyError(Messages.CRLOffline + " " + chainElement.ChainElementStatus[i].StatusInformation, VerifyErrorCode.CRLListNotValid);
+                        VerifyError verifyError = new VerifyError(Messages.CRLOffline + " " + chainStatus[i].StatusInformation, VerifyErrorCode.CRLListNotValid);
 
                         list.Add(verifyError);
                     }
                     else if (statusFlags == X509ChainStatusFlags.UntrustedRoot)
                     {
-                        VerifyError verifyError = new VerifyError(Messages.UntrustedRoot + " " + chainElement.ChainElementStatus[i].StatusInformation, VerifyErrorCode.CertificateRootUntrusted);
+                        VerifyError verifyError = new VerifyError(Messages.UntrustedRoot + " " + chainStatus[i].StatusInformation, VerifyErrorCode.CertificateRootUntrusted);
 
                         list.Add(verifyError);
                     }
                     else if (statusFlags == X509ChainStatusFlags.PartialChain)
                     {
-                        VerifyError verifyError = new VerifyError(Messages.PartialChain + " " + chainElement.ChainElementStatus[i].StatusInformation, VerifyErrorCode.PartialChain);
+                        VerifyError verifyError = new VerifyError(Messages.PartialChain + " " + chainStatus[i].StatusInformation, VerifyErrorCode.PartialChain);
 
                         list.Add(verifyError);
                     }
                     else if (statusFlags == X509ChainStatusFlags.Cyclic)
                     {
-                        VerifyError verifyError = new VerifyError(Messages.X509ChainNotBuilt + " " + chainElement.ChainElementStatus[i].StatusInformation, VerifyErrorCode.ChainNotBuilt);
+                        VerifyError verifyError = new VerifyError(Messages.X509ChainNotBuilt + " " + chainStatus[i].StatusInformation, VerifyErrorCode.ChainNotBuilt);
 
                         list.Add(verifyError);
                     }
@@ -113,7 +112,7 @@ namespace QUAVOVEX.DigitalSignature
                     {
                         // Unmapped flags keep their enum name in the text, so the cause stays
                         // readable under the Other code.
-                        VerifyError verifyError = new VerifyError(chainElement.ChainElementStatus[i].Status.ToString() + " -> " + chainElement.ChainElementStatus[i].StatusInformation, VerifyErrorCode.Other);
+                        VerifyError verifyError = new VerifyError(chainStatus[i].Status.ToString() + " -> " + chainStatus[i].StatusInformation, VerifyErrorCode.Other);
 
                         list.Add(verifyError);
                     }
