@@ -73,5 +73,26 @@ namespace QUAVOVEX.DigitalSignature.Tests
             altered[producer] ^= 0x01;
             Assert.Equal(VerifyErrorCode.SignatureNotValid, FailureOf(altered));
         }
+
+        [Fact]
+        public void NotQualifiedSignerPassesWhenSuppressed()
+        {
+            var verifier = Verifier();
+            verifier.SupressErrorOnNotQualifiedCertificate = true;
+            verifier.VerifySignature(PdfTestFile.Signed("unqualified.pfx"));
+
+            Assert.True(verifier.Verified, verifier.DefaultError?.Description);
+            Assert.Equal(CertificateQualification.CertificateNotQualified, verifier.CertificateQualification);
+        }
+
+        [Fact]
+        public void IntermediateInTheSignatureReachesTheRootStore()
+        {
+            var verifier = Verifier();
+            verifier.VerifierSettings.CertificateStoreName = StoreName.Root;
+            verifier.VerifySignature(PdfTestFile.Signed("intermediated.pfx"));
+
+            Assert.True(verifier.Verified, verifier.DefaultError?.Description);
+        }
     }
 }

@@ -160,10 +160,13 @@ namespace QUAVOVEX.DigitalSignature.Pdf
         {
             try
             {
-                // Only ErrorList is cleared here. Other properties keep the values from an earlier
-                // call until this run overwrites them, so reusing one instance can show stale
-                // signer data after an early failure.
+                // The signer data of an earlier call is cleared too, so an early failure shows none.
                 ErrorList.Clear();
+                SigningCertificate = null;
+                SignerCommonName = Issuer = CertificateSerialNumber = SignatureName = SignatureReason = SignatureLocation = SignatureContact = null;
+                SignatureDate = default(DateTime);
+                WholeDocumentIsSigned = false;
+                CertificateQualification = CertificateQualification.NotChecked;
                 // Progress notices are sent even when no handler is attached, because
                 // OnEventNotify does nothing when EventNotify is null.
                 OnEventNotify(new NotifyObject("Opening " + VerifierSettings.CertificateStoreName.ToString() + " store on " + VerifierSettings.CertificateStoreLocation.ToString() + "..."));
@@ -224,10 +227,9 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     OnEventNotify(new NotifyObject("Verifying signature..."));
                     PdfPKCS7 pkcs7 = acroFields.VerifySignature(name);
                     DateTime signDate = pkcs7.SignDate;
-                    // VerifyCertificates takes an array, so the single signing certificate is
-                    // wrapped in a one-element array.
-                    Org.BouncyCastle.X509.X509Certificate[] certificates = new Org.BouncyCastle.X509.X509Certificate[1];
-                    certificates[0] = pkcs7.SigningCertificate;
+                    // VerifyCertificates gets the signing certificate with the issuers embedded in the
+                    // signature, so an intermediate missing from the store is still checked.
+                    Org.BouncyCastle.X509.X509Certificate[] certificates = pkcs7.SignCertificateChain;
                     SignerCommonName = PdfPKCS7.GetSubjectFields(pkcs7.SigningCertificate).GetField("CN");
 
                     OnEventNotify(new NotifyObject("Importing X.509 certificate from document..."));
@@ -245,8 +247,9 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     SignatureDate = pkcs7.SignDate;
                     Issuer = certificate.Issuer;
 
-                    // The qualified check runs before the cryptographic check. A non-qualified
-                    // certificate therefore stops verification without Verify ever being called.
+                    // The qualified check runs before the cryptographic check. Unless the error is
+                    // suppressed, a non-qualified certificate stops verification without Verify ever
+                    // being called.
                     if (VerifierSettings.CheckQualifiedCertificate)
                     {
                         OnEventNotify(new NotifyObject("Checking for qualified certificate..."));
@@ -254,14 +257,20 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                         {
                             CertificateQualification = CertificateQualification.CertificateNotQualified;
                             OnEventNotify(new NotifyObject("X.509 certificate is not qualified."));
-                            Verified = false;
-                            VerifyError error = new VerifyError("X.509 certificate is not qualified.", VerifyErrorCode.CertificateNotQualified);
-                            ErrorList.Add(error);
-                            DefaultError = error;
-                            return;
+                            if (!SupressErrorOnNotQualifiedCertificate)
+                            {
+                                Verified = false;
+                                VerifyError error = new VerifyError("X.509 certificate is not qualified.", VerifyErrorCode.CertificateNotQualified);
+                                ErrorList.Add(error);
+                                DefaultError = error;
+                                return;
+                            }
                         }
-                        CertificateQualification = CertificateQualification.CertificateQualified;
-                        OnEventNotify(new NotifyObject("X.509 certificate is qualified."));
+                        else
+                        {
+                            CertificateQualification = CertificateQualification.CertificateQualified;
+                            OnEventNotify(new NotifyObject("X.509 certificate is qualified."));
+                        }
                     }
 
                     if (!pkcs7.Verify())
