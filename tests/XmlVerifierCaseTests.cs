@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Text.RegularExpressions;
 using System.Xml;
 using QUAVOVEX.DigitalSignature.DigitalCertificates;
 using QUAVOVEX.DigitalSignature.Xml;
@@ -52,6 +57,34 @@ namespace QUAVOVEX.DigitalSignature.Tests
             verifier.VerifySignature(document);
 
             Assert.Equal(VerifyErrorCode.CertificateNotIncludedInSignature, FailureOf(verifier));
+        }
+
+        [Fact]
+        public void PrefixedSignatureIsVerifiedAndStripped()
+        {
+            string path = SignedFile(TestPki.QualifiedSigner);
+            string xml = File.ReadAllText(path);
+            int start = xml.IndexOf("<Signature ", StringComparison.Ordinal);
+            int end = xml.IndexOf("</Signature>", StringComparison.Ordinal) + "</Signature>".Length;
+            string signature = Regex.Replace(xml.Substring(start, end - start), "<(/?)(\\w)", "<$1ds:$2").Replace("xmlns=", "xmlns:ds=");
+            var document = new XmlDocument { PreserveWhitespace = true };
+            document.LoadXml(xml.Substring(0, start) + signature + xml.Substring(end));
+
+            // The prefix is part of the canonical SignedInfo, so its signature value is made anew.
+            var signedInfo = new XmlDocument { PreserveWhitespace = true };
+            signedInfo.LoadXml(document.GetElementsByTagName("ds:SignedInfo")[0].OuterXml);
+            var c14n = new XmlDsigC14NTransform();
+            c14n.LoadInput(signedInfo);
+            byte[] canonical = ((MemoryStream)c14n.GetOutput()).ToArray();
+            RSA key = new X509Certificate2(TestPki.File("qualified.pfx"), TestPki.Password).GetRSAPrivateKey();
+            document.GetElementsByTagName("ds:SignatureValue")[0].InnerText = Convert.ToBase64String(key.SignData(canonical, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            document.Save(path);
+
+            var verifier = Verify(path);
+            Assert.True(verifier.Verified, verifier.DefaultError?.Description);
+
+            Assert.True(new XmlDigitalSignatureSigner(new CertificatesManager(TestPki.QualifiedSigner)).StripDigitalSignature(path));
+            Assert.Equal(VerifyErrorCode.NoSignature, FailureOf(Verify(path)));
         }
 
         [Fact]

@@ -298,7 +298,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
                 // Only the first element with the local tag name Signature, in any namespace, is
                 // removed. If none exists, RemoveChild gets null and the method returns false
                 // through the catch.
-                XmlNode signature = doc.GetElementsByTagName("Signature")?[0];
+                XmlNode signature = doc.GetElementsByTagName("Signature", "*")?[0];
                 // RemoveChild works only on a direct child of the root, which is where
                 // SignDocument appends its signature. A nested Signature throws and gives false.
                 root.RemoveChild(signature);

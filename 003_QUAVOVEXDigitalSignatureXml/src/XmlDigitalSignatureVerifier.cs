@@ -115,8 +115,8 @@ namespace QUAVOVEX.DigitalSignature.Xml
             }
             catch (Exception ex)
             {
-                // Load failures skip VerifySignature(XmlDocument), so ErrorList is not cleared:
-                // the DocumentNotValid is added to entries left from an earlier run.
+                // Load failures skip VerifySignature(XmlDocument), so the handler clears ErrorList
+                // before it adds the DocumentNotValid.
                 HandleVirefySignatureException(ex);
             }
         }
@@ -149,6 +149,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
             OnEventNotify(new NotifyObject(ex.Message));
 
             VerifyError error = new VerifyError(ex.Message, VerifyErrorCode.DocumentNotValid);
+            ErrorList.Clear();
             ErrorList.Add(error);
             DefaultError = error;
         }
@@ -163,6 +164,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
             {
                 DefaultError = null;
                 ErrorList.Clear();
+                SigningCertificate = null;
+                SignerCommonName = Issuer = CertificateSerialNumber = null;
+                CertificateQualification = CertificateQualification.NotChecked;
                 // Verified starts true, and each failed check turns it false without stopping
                 // later checks. Only a missing signature, several signatures or a missing
                 // certificate end the method early.
@@ -174,7 +178,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
                 OnEventNotify(new NotifyObject($"Getting signature node elements..."));
                 // The lookup matches the local name Signature in any namespace and anywhere in the
                 // document, so nested signatures also count.
-                XmlNodeList nodeList = xmlDocument.GetElementsByTagName("Signature");
+                XmlNodeList nodeList = xmlDocument.GetElementsByTagName("Signature", "*");
 
                 if (nodeList.Count <= 0)
                 {
@@ -220,7 +224,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
                     }
 
                     // These properties are set only when a certificate is found. Early returns
-                    // leave values from a previous run in place.
+                    // leave them cleared.
                     SigningCertificate = certificate;
                     Issuer = certificate.Issuer;
                     CertificateSerialNumber = certificate.SerialNumber;
