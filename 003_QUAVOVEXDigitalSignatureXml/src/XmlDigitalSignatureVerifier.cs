@@ -116,7 +116,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
             catch (Exception ex)
             {
                 // Load failures skip VerifySignature(XmlDocument), so the handler clears ErrorList
-                // before it adds the DocumentNotValid.
+                // and the signer data before it adds the DocumentNotValid.
                 HandleVirefySignatureException(ex);
             }
         }
@@ -150,6 +150,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
 
             VerifyError error = new VerifyError(ex.Message, VerifyErrorCode.DocumentNotValid);
             ErrorList.Clear();
+            SigningCertificate = null;
+            SignerCommonName = Issuer = CertificateSerialNumber = null;
+            CertificateQualification = CertificateQualification.NotChecked;
             ErrorList.Add(error);
             DefaultError = error;
         }
