@@ -149,12 +149,20 @@ namespace QUAVOVEX.DigitalSignature.Xml
             OnEventNotify(new NotifyObject(ex.Message));
 
             VerifyError error = new VerifyError(ex.Message, VerifyErrorCode.DocumentNotValid);
+            ClearResults();
+            ErrorList.Add(error);
+            DefaultError = error;
+        }
+
+        /// <summary>
+        /// Clears the errors and signer data of an earlier run.
+        /// </summary>
+        private void ClearResults()
+        {
             ErrorList.Clear();
             SigningCertificate = null;
             SignerCommonName = Issuer = CertificateSerialNumber = null;
             CertificateQualification = CertificateQualification.NotChecked;
-            ErrorList.Add(error);
-            DefaultError = error;
         }
 
         /// <summary>
@@ -166,10 +174,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
             try
             {
                 DefaultError = null;
-                ErrorList.Clear();
-                SigningCertificate = null;
-                SignerCommonName = Issuer = CertificateSerialNumber = null;
-                CertificateQualification = CertificateQualification.NotChecked;
+                ClearResults();
                 // Verified starts true, and each failed check turns it false without stopping
                 // later checks. Only a missing signature, several signatures or a missing
                 // certificate end the method early.
