@@ -176,7 +176,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                 // The certificate collection stays usable after the store is closed, so the store
                 // can be released before the keystore is built.
                 store.Close();
-                OnEventNotify(new NotifyObject("X509 store opened."));
+                OnEventNotify(new NotifyObject(Messages.X509StoreOpened));
 
                 // PdfPKCS7.VerifyCertificates expects BouncyCastle certificates, so every store
                 // certificate is parsed from its raw DER bytes into that type.
@@ -188,7 +188,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     keystore.Add(parsedCertificate);
                 }
 
-                OnEventNotify(new NotifyObject("Getting signauture names..."));
+                OnEventNotify(new NotifyObject(Messages.GettingSignatureNames));
                 AcroFields acroFields = pdfReader.AcroFields;
                 IList<string> signatureNames = acroFields.GetSignatureNames();
                 // The count is recorded before the checks below, so callers can see how many
@@ -199,7 +199,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                 {
                     OnEventNotify(new NotifyObject(VerifyErrorCode.NoSignature.ToString()));
                     Verified = false;
-                    VerifyError error = new VerifyError("Document doesn't contain digital signature.", VerifyErrorCode.NoSignature);
+                    VerifyError error = new VerifyError(Messages.NoSignature, VerifyErrorCode.NoSignature);
                     ErrorList.Add(error);
                     DefaultError = error;
                     return;
@@ -211,7 +211,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                 {
                     OnEventNotify(new NotifyObject(VerifyErrorCode.MultipleSignatures.ToString()));
                     Verified = false;
-                    VerifyError error = new VerifyError("Docimant contains more than one signature.", VerifyErrorCode.MultipleSignatures);
+                    VerifyError error = new VerifyError(Messages.MultipleSignatures, VerifyErrorCode.MultipleSignatures);
                     ErrorList.Add(error);
                     DefaultError = error;
                     return;
@@ -224,7 +224,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     SignatureName = name;
                     WholeDocumentIsSigned = acroFields.SignatureCoversWholeDocument(name);
 
-                    OnEventNotify(new NotifyObject("Verifying signature..."));
+                    OnEventNotify(new NotifyObject(Messages.VerifyingSignature));
                     PdfPKCS7 pkcs7 = acroFields.VerifySignature(name);
                     DateTime signDate = pkcs7.SignDate;
                     // VerifyCertificates gets the signing certificate with the issuers embedded in the
@@ -232,12 +232,12 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     Org.BouncyCastle.X509.X509Certificate[] certificates = pkcs7.SignCertificateChain;
                     SignerCommonName = PdfPKCS7.GetSubjectFields(pkcs7.SigningCertificate).GetField("CN");
 
-                    OnEventNotify(new NotifyObject("Importing X.509 certificate from document..."));
+                    OnEventNotify(new NotifyObject(Messages.ImportingCertificateFromDocument));
                     // The BouncyCastle certificate is re-imported as an X509Certificate2 from its
                     // DER encoding, because the qualified check and the chain builder work on the
                     // .NET type.
                     X509Certificate2 certificate = new X509Certificate2(pkcs7.SigningCertificate.GetEncoded());
-                    OnEventNotify(new NotifyObject("X.509 certificate imported."));
+                    OnEventNotify(new NotifyObject(Messages.CertificateImported));
 
                     SigningCertificate = certificate;
                     CertificateSerialNumber = certificate.SerialNumber;
@@ -252,15 +252,15 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     // being called.
                     if (VerifierSettings.CheckQualifiedCertificate)
                     {
-                        OnEventNotify(new NotifyObject("Checking for qualified certificate..."));
+                        OnEventNotify(new NotifyObject(Messages.QualifiedCertificateCheck));
                         if (!new QualifiedChecker().IsQualified(certificate))
                         {
                             CertificateQualification = CertificateQualification.CertificateNotQualified;
-                            OnEventNotify(new NotifyObject("X.509 certificate is not qualified."));
+                            OnEventNotify(new NotifyObject(Messages.X509CertificateNotQualified));
                             if (!SupressErrorOnNotQualifiedCertificate)
                             {
                                 Verified = false;
-                                VerifyError error = new VerifyError("X.509 certificate is not qualified.", VerifyErrorCode.CertificateNotQualified);
+                                VerifyError error = new VerifyError(Messages.X509CertificateNotQualified, VerifyErrorCode.CertificateNotQualified);
                                 ErrorList.Add(error);
                                 DefaultError = error;
                                 return;
@@ -269,20 +269,20 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                         else
                         {
                             CertificateQualification = CertificateQualification.CertificateQualified;
-                            OnEventNotify(new NotifyObject("X.509 certificate is qualified."));
+                            OnEventNotify(new NotifyObject(Messages.X509CertificateIsQualified));
                         }
                     }
 
                     if (!pkcs7.Verify())
                     {
-                        OnEventNotify(new NotifyObject("Signature is not valid."));
+                        OnEventNotify(new NotifyObject(Messages.SignatureNotValid));
                         Verified = false;
-                        VerifyError error = new VerifyError("Signature is not valid.", VerifyErrorCode.SignatureNotValid);
+                        VerifyError error = new VerifyError(Messages.SignatureNotValid, VerifyErrorCode.SignatureNotValid);
                         ErrorList.Add(error);
                         DefaultError = error;
                         return;
                     }
-                    OnEventNotify(new NotifyObject("Signature is valid."));
+                    OnEventNotify(new NotifyObject(Messages.SignatureValid));
 
                     // Coverage was read earlier but is checked only after the signature itself is
                     // valid. A partial cover is reported with the SignatureNotValid code.
@@ -297,15 +297,15 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     }
 
                     X509ChainBuilder chainBuilder = new X509ChainBuilder(VerifierSettings.ChainPolicy);
-                    OnEventNotify(new NotifyObject("Building X.509 chain..."));
+                    OnEventNotify(new NotifyObject(Messages.BuildingX509Chain));
                     bool chainBuilt = chainBuilder.BuildChain(certificate);
-                    OnEventNotify(new NotifyObject("X.509 trust chain built..."));
-                    OnEventNotify(new NotifyObject("Checking X.509 chain status messages..."));
+                    OnEventNotify(new NotifyObject(Messages.X509ChainBuilt));
+                    OnEventNotify(new NotifyObject(Messages.X509CheckingStatusMessages));
                     // A failed chain build only sends a notice here. The failure becomes an error
                     // only through the builder's error list below.
                     if (!chainBuilt)
                     {
-                        OnEventNotify(new NotifyObject("X.509 certificate is not valid..."));
+                        OnEventNotify(new NotifyObject(Messages.X509CertificateNotValid));
                     }
 
                     IEnumerable<VerifyError> chainErrors = chainBuilder.GetErrorList();
@@ -327,7 +327,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     // checking. With NoCheck, the result is never marked verified.
                     if (VerifierSettings.ChainPolicy.RevocationMode != X509RevocationMode.NoCheck)
                     {
-                        OnEventNotify(new NotifyObject("Verifying certificate against keystore..."));
+                        OnEventNotify(new NotifyObject(Messages.VerifyingAgainstKeyStore));
                         // No CRLs are passed, and the signing date from the signature is used as
                         // the time of validity.
                         object[] failures = PdfPKCS7.VerifyCertificates(certificates, keystore, (Org.BouncyCastle.X509.X509Crl[])null, signDate);
@@ -335,16 +335,16 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                         // when no earlier chain error is in ErrorList.
                         if (failures == null)
                         {
-                            OnEventNotify(new NotifyObject("Certificate verified against keystore."));
+                            OnEventNotify(new NotifyObject(Messages.CertificateVerifiedAgainstKeyStore));
                             if (ErrorList.Count != 0)
                             {
-                                OnEventNotify(new NotifyObject("Signature is valid.,X509 chain could not be built."));
+                                OnEventNotify(new NotifyObject(Messages.SignatureValid + "," + Messages.X509ChainNotBuilt));
                                 Verified = false;
                                 DefaultError = ErrorList[0];
                             }
                             else
                             {
-                                OnEventNotify(new NotifyObject("Signature is valid.,X.509 certificate is valid..."));
+                                OnEventNotify(new NotifyObject(Messages.SignatureValid + "," + Messages.X509CertificateValid));
                                 Verified = true;
                                 DefaultError = null;
                                 // Here ErrorList is already empty, so clearing it keeps the
@@ -354,13 +354,13 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                         }
                         else
                         {
-                            OnEventNotify(new NotifyObject("Signature is valid.,X.509 certificate is not valid..."));
+                            OnEventNotify(new NotifyObject(Messages.SignatureValid + "," + Messages.X509CertificateNotValid));
                             Verified = false;
                             // Every failure is recorded. DefaultError ends up as the last one,
                             // unlike the chain case, which keeps the first.
                             foreach (object failure in failures)
                             {
-                                VerifyError error = new VerifyError("Signature is valid.,X.509 certificate is not valid... - " + failure.ToString(), VerifyErrorCode.CertificateNotValid);
+                                VerifyError error = new VerifyError(Messages.SignatureValid + "," + Messages.X509CertificateNotValid + " - " + failure.ToString(), VerifyErrorCode.CertificateNotValid);
                                 ErrorList.Add(error);
                                 DefaultError = error;
                             }
@@ -368,12 +368,12 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                     }
                     else
                     {
-                        OnEventNotify(new NotifyObject("Signature is valid."));
+                        OnEventNotify(new NotifyObject(Messages.SignatureValid));
                         Verified = false;
                         // With revocation mode NoCheck the result is always unverified. It is
                         // reported with its own CertificateStatusNotChecked code rather than as a
                         // signature failure.
-                        VerifyError error = new VerifyError("Signature is valid. -> RevocationMode: " + X509RevocationMode.NoCheck.ToString(), VerifyErrorCode.CertificateStatusNotChecked);
+                        VerifyError error = new VerifyError(Messages.SignatureValid + " -> RevocationMode: " + X509RevocationMode.NoCheck.ToString(), VerifyErrorCode.CertificateStatusNotChecked);
                         ErrorList.Add(error);
                         DefaultError = error;
                     }

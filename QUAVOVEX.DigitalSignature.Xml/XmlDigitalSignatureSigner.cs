@@ -126,30 +126,30 @@ namespace QUAVOVEX.DigitalSignature.Xml
                 // after an earlier successful signing.
                 Signed = false;
 
-                OnEventNotify(new NotifyObject($"Loading X.509 certificate..."));
+                OnEventNotify(new NotifyObject(Messages.LoadingX509Certificate));
                 // GetCertificate must succeed before SignDocument, which reads
                 // CertificatesManager.DigitalCertificate for both the private key and KeyInfo.
                 if (!CertificatesManager.GetCertificate())
                 {
-                    OnEventNotify(new NotifyObject($"{CertificatesManager.ErrorDescription},  X.509 certificate not loaded."));
+                    OnEventNotify(new NotifyObject($"{CertificatesManager.ErrorDescription},  {Messages.X509CertificateNotLoaded}"));
                     // On this path Error is replaced with SigningCertificateNotFound and the method
                     // returns without throwing; callers must check Signed or Error.
-                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.SigningCertificateNotFound);
+                    Error = new SignError(Messages.X509CertificateNotLoaded, SignErrorCode.SigningCertificateNotFound);
                     return;
                 }
-                OnEventNotify(new NotifyObject($"X.509 certificate loaded."));
+                OnEventNotify(new NotifyObject(Messages.X509CertificateLoaded));
 
-                OnEventNotify(new NotifyObject($"Signing document..."));
+                OnEventNotify(new NotifyObject(Messages.SigningDocument));
                 // Signing changes Document in place by appending a Signature element, so calling
                 // SignXml twice on one instance signs a document that already holds a signature.
                 SignDocument();
-                OnEventNotify(new NotifyObject($"Document signed."));
+                OnEventNotify(new NotifyObject(Messages.DocumentSigned));
 
-                OnEventNotify(new NotifyObject($"Saving document..."));
+                OnEventNotify(new NotifyObject(Messages.SavingDocument));
                 // Saving happens only after the signature is appended. Any change to Document
                 // between signing and saving would break the digest.
                 Document.Save(destinationPath);
-                OnEventNotify(new NotifyObject($"Document saved."));
+                OnEventNotify(new NotifyObject(Messages.DocumentSaved));
 
                 Signed = true;
                 // Error is null only after a full success; on failure it holds the cause.
@@ -181,19 +181,19 @@ namespace QUAVOVEX.DigitalSignature.Xml
 
                 if (!CertificatesManager.GetCertificate())
                 {
-                    OnEventNotify(new NotifyObject($"X.509 certificate not loaded."));
-                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.SigningCertificateNotFound);
+                    OnEventNotify(new NotifyObject(Messages.X509CertificateNotLoaded));
+                    Error = new SignError(Messages.X509CertificateNotLoaded, SignErrorCode.SigningCertificateNotFound);
                     return;
                 }
-                OnEventNotify(new NotifyObject($"X.509 certificate loaded."));
+                OnEventNotify(new NotifyObject(Messages.X509CertificateLoaded));
 
-                OnEventNotify(new NotifyObject($"Signing document..."));
+                OnEventNotify(new NotifyObject(Messages.SigningDocument));
                 SignDocument();
-                OnEventNotify(new NotifyObject($"Document signed."));
+                OnEventNotify(new NotifyObject(Messages.DocumentSigned));
 
-                OnEventNotify(new NotifyObject($"Saving document..."));
+                OnEventNotify(new NotifyObject(Messages.SavingDocument));
                 Document.Save(outStream);
-                OnEventNotify(new NotifyObject($"Document saved."));
+                OnEventNotify(new NotifyObject(Messages.DocumentSaved));
 
                 Signed = true;
                 Error = null;
@@ -221,19 +221,19 @@ namespace QUAVOVEX.DigitalSignature.Xml
 
                 if (!CertificatesManager.GetCertificate())
                 {
-                    OnEventNotify(new NotifyObject($"X.509 certificate not loaded."));
-                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.SigningCertificateNotFound);
+                    OnEventNotify(new NotifyObject(Messages.X509CertificateNotLoaded));
+                    Error = new SignError(Messages.X509CertificateNotLoaded, SignErrorCode.SigningCertificateNotFound);
                     return;
                 }
-                OnEventNotify(new NotifyObject($"X.509 certificate loaded."));
+                OnEventNotify(new NotifyObject(Messages.X509CertificateLoaded));
 
-                OnEventNotify(new NotifyObject($"Signing document..."));
+                OnEventNotify(new NotifyObject(Messages.SigningDocument));
                 SignDocument();
-                OnEventNotify(new NotifyObject($"Document signed."));
+                OnEventNotify(new NotifyObject(Messages.DocumentSigned));
 
-                OnEventNotify(new NotifyObject($"Saving document..."));
+                OnEventNotify(new NotifyObject(Messages.SavingDocument));
                 Document.Save(outText);
-                OnEventNotify(new NotifyObject($"Document saved."));
+                OnEventNotify(new NotifyObject(Messages.DocumentSaved));
                 Signed = true;
                 Error = null;
             }
@@ -260,19 +260,19 @@ namespace QUAVOVEX.DigitalSignature.Xml
 
                 if (!CertificatesManager.GetCertificate())
                 {
-                    OnEventNotify(new NotifyObject($"X.509 certificate not loaded."));
-                    Error = new SignError("X.509 certificate not loaded.", SignErrorCode.SigningCertificateNotFound);
+                    OnEventNotify(new NotifyObject(Messages.X509CertificateNotLoaded));
+                    Error = new SignError(Messages.X509CertificateNotLoaded, SignErrorCode.SigningCertificateNotFound);
                     return;
                 }
-                OnEventNotify(new NotifyObject($"X.509 certificate loaded."));
+                OnEventNotify(new NotifyObject(Messages.X509CertificateLoaded));
 
-                OnEventNotify(new NotifyObject($"Signing document..."));
+                OnEventNotify(new NotifyObject(Messages.SigningDocument));
                 SignDocument();
-                OnEventNotify(new NotifyObject($"Document signed."));
+                OnEventNotify(new NotifyObject(Messages.DocumentSigned));
 
-                OnEventNotify(new NotifyObject($"Saving document..."));
+                OnEventNotify(new NotifyObject(Messages.SavingDocument));
                 Document.Save(outXmlWriter);
-                OnEventNotify(new NotifyObject($"Document saved."));
+                OnEventNotify(new NotifyObject(Messages.DocumentSaved));
 
                 Signed = true;
                 Error = null;

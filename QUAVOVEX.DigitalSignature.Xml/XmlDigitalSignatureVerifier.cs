@@ -180,10 +180,10 @@ namespace QUAVOVEX.DigitalSignature.Xml
                 // certificate end the method early.
                 Verified = true;
 
-                OnEventNotify(new NotifyObject($"Loading document..."));
+                OnEventNotify(new NotifyObject(Messages.LoadingDocument));
                 SignedXml signedXml = new SignedXml(xmlDocument);
 
-                OnEventNotify(new NotifyObject($"Getting signature node elements..."));
+                OnEventNotify(new NotifyObject(Messages.GettingSignatureNode));
                 // The lookup matches the local name Signature in any namespace and anywhere in the
                 // document, so nested signatures also count.
                 XmlNodeList nodeList = xmlDocument.GetElementsByTagName("Signature", "*");
@@ -193,7 +193,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
                     DigitalSignaturesCount = 0;
                     OnEventNotify(new NotifyObject($"{VerifyErrorCode.NoSignature}"));
                     Verified = false;
-                    VerifyError error = new VerifyError("Document doesn't contain digital signature.", VerifyErrorCode.NoSignature);
+                    VerifyError error = new VerifyError(Messages.NoSignature, VerifyErrorCode.NoSignature);
                     ErrorList.Add(error);
                     DefaultError = error;
                     return;
@@ -207,16 +207,16 @@ namespace QUAVOVEX.DigitalSignature.Xml
                     {
                         OnEventNotify(new NotifyObject($"{VerifyErrorCode.MultipleSignatures}"));
                         Verified = false;
-                        VerifyError error = new VerifyError("Docimant contains more than one signature.", VerifyErrorCode.MultipleSignatures);
+                        VerifyError error = new VerifyError(Messages.MultipleSignatures, VerifyErrorCode.MultipleSignatures);
                         ErrorList.Add(error);
                         DefaultError = error;
                         return;
                     }
 
-                    OnEventNotify(new NotifyObject($"Loading signature node..."));
+                    OnEventNotify(new NotifyObject(Messages.LoadingSignatureNode));
                     signedXml.LoadXml((System.Xml.XmlElement)nodeList[0]);
 
-                    OnEventNotify(new NotifyObject($"Loading X.509 certificate..."));
+                    OnEventNotify(new NotifyObject(Messages.LoadingX509Certificate));
                     X509Certificate2 certificate = GetCertificate(signedXml.KeyInfo);
 
                     // The certificate comes only from the signature's own KeyInfo. Without an
@@ -225,7 +225,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
                     {
                         OnEventNotify(new NotifyObject($"{VerifyErrorCode.CertificateNotIncludedInSignature}"));
                         Verified = false;
-                        VerifyError error = new VerifyError("No X509 KeyInfo element, could not load X509 certificate.", VerifyErrorCode.CertificateNotIncludedInSignature);
+                        VerifyError error = new VerifyError(Messages.NoKeyInfoElement, VerifyErrorCode.CertificateNotIncludedInSignature);
                         ErrorList.Add(error);
                         DefaultError = error;
                         return;
@@ -240,7 +240,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
 
                     if (VerifierSettings.CheckQualifiedCertificate)
                     {
-                        OnEventNotify(new NotifyObject($"Checking for qualified certificate..."));
+                        OnEventNotify(new NotifyObject(Messages.QualifiedCertificateCheck));
                         QualifiedChecker qualifiedChecker = new QualifiedChecker();
                         if (!qualifiedChecker.IsQualified(certificate))
                         {
@@ -249,9 +249,9 @@ namespace QUAVOVEX.DigitalSignature.Xml
                             // CertificateQualification but does not affect Verified or ErrorList.
                             if (!SupressErrorOnNotQualifiedCertificate)
                             {
-                                OnEventNotify(new NotifyObject($"X.509 certificate is not qualified."));
+                                OnEventNotify(new NotifyObject(Messages.X509CertificateNotQualified));
                                 Verified = false;
-                                VerifyError error = new VerifyError("X.509 certificate is not qualified.", VerifyErrorCode.CertificateNotQualified);
+                                VerifyError error = new VerifyError(Messages.X509CertificateNotQualified, VerifyErrorCode.CertificateNotQualified);
                                 ErrorList.Add(error);
                                 DefaultError = error;
                             }
@@ -261,22 +261,22 @@ namespace QUAVOVEX.DigitalSignature.Xml
                             this.CertificateQualification = CertificateQualification.CertificateQualified;
                             if (!SupressErrorOnNotQualifiedCertificate)
                             {
-                                OnEventNotify(new NotifyObject($"X.509 certificate is qualified."));
+                                OnEventNotify(new NotifyObject(Messages.X509CertificateIsQualified));
                             }
                         }
                     }
 
                     X509ChainBuilder chainBuilder = new X509ChainBuilder(VerifierSettings.ChainPolicy);
-                    OnEventNotify(new NotifyObject($"Building X.509 chain..."));
+                    OnEventNotify(new NotifyObject(Messages.BuildingX509Chain));
                     // A failed chain build is only announced here. The errors from GetErrorList
                     // decide whether Verified turns false.
                     bool chainIsValid = chainBuilder.BuildChain(certificate);
-                    OnEventNotify(new NotifyObject($"X.509 trust chain built..."));
+                    OnEventNotify(new NotifyObject(Messages.X509ChainBuilt));
 
-                    OnEventNotify(new NotifyObject($"Checking X.509 chain status messages..."));
+                    OnEventNotify(new NotifyObject(Messages.X509CheckingStatusMessages));
                     if (!chainIsValid)
                     {
-                        OnEventNotify(new NotifyObject($"X.509 certificate is not valid..."));
+                        OnEventNotify(new NotifyObject(Messages.X509CertificateNotValid));
                     }
 
                     IEnumerable<VerifyError> errorList = chainBuilder.GetErrorList();
@@ -295,23 +295,23 @@ namespace QUAVOVEX.DigitalSignature.Xml
                     }
                     else
                     {
-                        OnEventNotify(new NotifyObject($"X.509 certificate is valid..."));
+                        OnEventNotify(new NotifyObject(Messages.X509CertificateValid));
                     }
 
                     // Passing true checks the signature value only, not the certificate. Trust
                     // rests on the chain check above.
                     if (signedXml.CheckSignature(certificate, true))
                     {
-                        OnEventNotify(new NotifyObject($"Signature is valid."));
+                        OnEventNotify(new NotifyObject(Messages.SignatureValid));
                         // A valid signature keeps Verified as is, so earlier qualification or
                         // chain failures still stand.
                         Verified = Verified;
                     }
                     else
                     {
-                        OnEventNotify(new NotifyObject($"Signature is not valid."));
+                        OnEventNotify(new NotifyObject(Messages.SignatureNotValid));
                         Verified = false;
-                        VerifyError error = new VerifyError("Signature is not valid.", VerifyErrorCode.SignatureNotValid);
+                        VerifyError error = new VerifyError(Messages.SignatureNotValid, VerifyErrorCode.SignatureNotValid);
                         ErrorList.Add(error);
                         DefaultError = error;
                     }
