@@ -1,5 +1,4 @@
 using iTextSharp.text.pdf;
-using PdfPKCS7 = iTextSharp.text.pdf.PdfPkcs7;
 using QUAVOVEX.DigitalSignature;
 using System;
 using System.Collections.Generic;
@@ -178,7 +177,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                 store.Close();
                 OnEventNotify(new NotifyObject(Messages.X509StoreOpened));
 
-                // PdfPKCS7.VerifyCertificates expects BouncyCastle certificates, so every store
+                // PdfPkcs7.VerifyCertificates expects BouncyCastle certificates, so every store
                 // certificate is parsed from its raw DER bytes into that type.
                 List<Org.BouncyCastle.X509.X509Certificate> keystore = new List<Org.BouncyCastle.X509.X509Certificate>();
                 Org.BouncyCastle.X509.X509CertificateParser parser = new Org.BouncyCastle.X509.X509CertificateParser();
@@ -220,17 +219,17 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                 // Because of the checks above, this loop runs exactly once.
                 for (int i = 0; i < signatureNames.Count; i++)
                 {
-                    string name = signatureNames[i].ToString();
+                    string name = signatureNames[i];
                     SignatureName = name;
                     WholeDocumentIsSigned = acroFields.SignatureCoversWholeDocument(name);
 
                     OnEventNotify(new NotifyObject(Messages.VerifyingSignature));
-                    PdfPKCS7 pkcs7 = acroFields.VerifySignature(name);
+                    PdfPkcs7 pkcs7 = acroFields.VerifySignature(name);
                     DateTime signDate = pkcs7.SignDate;
                     // VerifyCertificates gets the signing certificate with the issuers embedded in the
                     // signature, so an intermediate missing from the store is still checked.
                     Org.BouncyCastle.X509.X509Certificate[] certificates = pkcs7.SignCertificateChain;
-                    SignerCommonName = PdfPKCS7.GetSubjectFields(pkcs7.SigningCertificate).GetField("CN");
+                    SignerCommonName = PdfPkcs7.GetSubjectFields(pkcs7.SigningCertificate).GetField("CN");
 
                     OnEventNotify(new NotifyObject(Messages.ImportingCertificateFromDocument));
                     // The BouncyCastle certificate is re-imported as an X509Certificate2 from its
@@ -330,7 +329,7 @@ namespace QUAVOVEX.DigitalSignature.Pdf
                         OnEventNotify(new NotifyObject(Messages.VerifyingAgainstKeyStore));
                         // No CRLs are passed, and the signing date from the signature is used as
                         // the time of validity.
-                        object[] failures = PdfPKCS7.VerifyCertificates(certificates, keystore, (Org.BouncyCastle.X509.X509Crl[])null, signDate);
+                        object[] failures = PdfPkcs7.VerifyCertificates(certificates, keystore, null, signDate);
                         // A null result means no failures. Even then, Verified becomes true only
                         // when no earlier chain error is in ErrorList.
                         if (failures == null)
