@@ -117,7 +117,7 @@ namespace QUAVOVEX.DigitalSignature.Xml
             {
                 // Load failures skip VerifySignature(XmlDocument), so the handler clears ErrorList
                 // and the signer data before it adds the DocumentNotValid.
-                HandleVirefySignatureException(ex);
+                HandleVerifySignatureException(ex);
             }
         }
 
@@ -139,11 +139,11 @@ namespace QUAVOVEX.DigitalSignature.Xml
             }
             catch (Exception ex)
             {
-                HandleVirefySignatureException(ex);
+                HandleVerifySignatureException(ex);
             }
         }
 
-        private void HandleVirefySignatureException(Exception ex)
+        private void HandleVerifySignatureException(Exception ex)
         {
             Verified = false;
             OnEventNotify(new NotifyObject(ex.Message));
@@ -305,7 +305,6 @@ namespace QUAVOVEX.DigitalSignature.Xml
                         OnEventNotify(new NotifyObject(Messages.SignatureValid));
                         // A valid signature keeps Verified as is, so earlier qualification or
                         // chain failures still stand.
-                        Verified = Verified;
                     }
                     else
                     {

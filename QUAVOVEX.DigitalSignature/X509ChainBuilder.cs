@@ -58,9 +58,7 @@ namespace QUAVOVEX.DigitalSignature
             {
                 X509ChainStatus[] chainStatus = this.chain.ChainStatus;
 
-                int chainElementStatusLen=chainStatus.Length;
-
-                for(int i = 0; i < chainElementStatusLen; i++)
+                for(int i = 0; i < chainStatus.Length; i++)
                 {
                     // Each status entry carries a single flag, so the equality tests match one
                     // entry at a time rather than a combined mask.
